@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Pellerio;
+using Htmls;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using Newtonsoft.Json;
 using Pellerio;
-using Pellerio.AsyncRequest;
+using static Pellerio.AsyncRequest;
 
 namespace Weibo
 {

@@ -111,7 +111,7 @@ namespace Weibo
                     // The first batch is passed 0 and later batches -1 for an empty list versus a
                     // filled one; the reply object goes in as tagObj, which the selection handler
                     // reads back from msListView.Tag.
-                    msListView.setRange(items.ToArray(), msListView.Items.Count > 0 ? -1 : 0, false, tagObj: json);
+                    msListView.setRange(items.ToArray(), msListView.Items.Count > 0 ? -1 : 0, false, tag: json);
                 }
                 catch (Exception ex)
                 {

@@ -1,4 +1,5 @@
 using Htmls;
+using Weibo;
 using System.Text.RegularExpressions;
 
 namespace WeiboFeed

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using System.IO;
 using System.Drawing;
 using Pellerio;
+using Weibo;
 
 
 

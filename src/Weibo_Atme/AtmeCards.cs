@@ -417,3 +417,12 @@ namespace Weibo_Atme
         }
     }
 }
+
+namespace Weibo_Atme
+{
+    public class User3 { }
+    public class Actionlog3 { }
+    public class UrlStruct { }
+    public class UrlStruct2 { }
+    public class TopicStruct { }
+}

@@ -12,5 +12,14 @@ namespace Weibo.Properties {
                 return defaultInstance;
             }
         }
+        
+        [global::System.Configuration.ApplicationScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("https://m.weibo.cn")]
+        public string serviceBase {
+            get {
+                return ((string)(this["serviceBase"]));
+            }
+        }
     }
 }

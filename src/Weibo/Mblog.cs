@@ -1,0 +1,36 @@
+using System.Text.RegularExpressions;
+using Htmls;
+
+namespace Weibo
+{
+    /// <summary>
+    /// A post. As a list item's Tag it is also the item's action.
+    /// </summary>
+    public class Mblog : BaseAction
+    {
+        public string id { get; set; }
+        public string mid { get; set; }
+        public string text { get; set; }
+
+        public string plaintext
+        {
+            get
+            {
+                return Regex.Replace(new HtmlToText().Convert(text), "<[^>]+>", "", RegexOptions.Singleline);
+            }
+        }
+
+        public string created_at { get; set; }
+        public string source { get; set; }
+        public User user { get; set; }
+        public string comments_count { get; set; }
+        public string reposts_count { get; set; }
+        public string attitudes_count { get; set; }
+        public PageInfo page_info { get; set; }
+    }
+
+    public class PageInfo : WeiboFeed.PageInfo
+    {
+        public string page_desc { get; set; }
+    }
+}
