@@ -145,6 +145,14 @@ namespace Weibo
             return new ListViewItem { Text = text, Tag = new BaseAction { activation = activation } };
         }
 
+        /// <summary>
+        /// An empty cursor or max_id, or "0", marks the last page.
+        /// </summary>
+        private static bool hasMore(string cursor)
+        {
+            return !string.IsNullOrEmpty(cursor) && cursor != "0";
+        }
+
         private void showMainList(ListMoreData data)
         {
             new Config().getConfig(config =>
@@ -171,7 +179,10 @@ namespace Weibo
             new Cards().getHomeTimeline(cards =>
             {
                 List<ListViewItem> items = postItems(cards.card_group);
-                items.Add(actionItem("下一页", () => showHome(cards.next_cursor, new ListMoreData())));
+                if (hasMore(cards.next_cursor))
+                {
+                    items.Add(actionItem("下一页", () => showHome(cards.next_cursor, new ListMoreData())));
+                }
                 setList(items, "首页", data, d => showHome(cursor, d));
             }, cursor);
         }
@@ -181,7 +192,10 @@ namespace Weibo
             new Cards().getMyTimeline(cards =>
             {
                 List<ListViewItem> items = postItems(cards.card_group);
-                items.Add(actionItem("下一页", () => showMy(cards.next_cursor, new ListMoreData())));
+                if (hasMore(cards.next_cursor))
+                {
+                    items.Add(actionItem("下一页", () => showMy(cards.next_cursor, new ListMoreData())));
+                }
                 setList(items, "我的微博", data, d => showMy(cursor, d));
             }, cursor);
         }
@@ -204,7 +218,10 @@ namespace Weibo
             getData(url, feed =>
             {
                 List<ListViewItem> items = postItems(feed.data.statuses);
-                items.Add(actionItem("下一页", () => showFeed(name, getData, feed.nextUrl, new ListMoreData())));
+                if (hasMore(feed.data.max_id_str))
+                {
+                    items.Add(actionItem("下一页", () => showFeed(name, getData, feed.nextUrl, new ListMoreData())));
+                }
                 setList(items, name, data, d => showFeed(name, getData, url, d));
             });
         }

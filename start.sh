@@ -1,0 +1,16 @@
+#!/usr/bin/env bash
+# Builds the program and the stand-in service, starts the service on 127.0.0.1 (port $1, 8080 by
+# default) and the program pointed at it through its serviceBase setting.
+set -e
+cd "$(dirname "$0")"
+port="${1:-8080}"
+dotnet build src/Weibo.csproj -nologo -v q
+dotnet build stubs/Server/Server.csproj -nologo -v q
+out=src/bin/Debug/net48
+sed -i "s|<value>http[^<]*</value>|<value>http://127.0.0.1:$port</value>|" "$out/Weibo.exe.config"
+mono stubs/Server/bin/Debug/net48/StandInServer.exe "$port" &
+server=$!
+trap 'kill $server' EXIT
+sleep 1
+cd "$out"
+mono Weibo.exe
