@@ -683,7 +683,7 @@ namespace Pellerio
             // The timer is stopped so the sound starts only once per request. This runs on a
             // thread-pool thread when raised by the timer.
             timer.Stop();
-            player.play(System.Windows.Forms.Application.StartupPath + @"\WAV\connect.wav", true);
+            player.play(Path.Combine(System.Windows.Forms.Application.StartupPath, "WAV", "connect.wav"), true);
         }
         private void bgSoundStop()
         {

@@ -349,7 +349,7 @@ namespace WeiboFeed
 			for (int i = 0; i < emojiList.Length / 2; i++)
 			{
 				// Relative path, resolved against the process's current directory.
-				string iconfile = "weibo\\emoji\\default\\" + emojiList[i, 1];
+				string iconfile = Path.Combine("weibo", "emoji", "default", emojiList[i, 1]);
 				if (File.Exists(iconfile))
 				{
 					imageList.Images.Add(Image.FromFile(iconfile));
