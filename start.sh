@@ -4,8 +4,8 @@
 set -e
 cd "$(dirname "$0")"
 port="${1:-8080}"
-dotnet build src/Weibo.csproj -nologo -v q
-dotnet build stubs/Server/Server.csproj -nologo -v q
+dotnet build src/Weibo.csproj -nologo -v q -clp:ErrorsOnly
+dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly
 out=src/bin/Debug/net48
 sed -i "s|<value>http[^<]*</value>|<value>http://127.0.0.1:$port</value>|" "$out/Weibo.exe.config"
 mono stubs/Server/bin/Debug/net48/StandInServer.exe "$port" &

@@ -28,7 +28,7 @@ namespace AxWMPLib
 {
     public class AxWindowsMediaPlayer : Control, ISupportInitialize
     {
-        private class Controls : WMPLib.IWMPControls
+        private class PlayerControls : WMPLib.IWMPControls
         {
             public AxWindowsMediaPlayer player;
 
@@ -45,7 +45,7 @@ namespace AxWMPLib
 
         public AxWindowsMediaPlayer()
         {
-            Ctlcontrols = new Controls { player = this };
+            Ctlcontrols = new PlayerControls { player = this };
         }
 
         public AxHost.State OcxState { get; set; }
