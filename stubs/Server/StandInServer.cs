@@ -72,6 +72,10 @@ namespace StandIn
         /// How long the video stream takes to send, so that a player reads it for a while.
         /// </summary>
         public int videoMilliseconds = 2000;
+        /// <summary>
+        /// Each request answered, as "METHOD path?query body".
+        /// </summary>
+        public readonly List<string> requests = new List<string>();
 
         private readonly HttpListener listener = new HttpListener();
         private long nextId = 6000;
@@ -190,7 +194,7 @@ namespace StandIn
                 return;
             }
             NameValueCollection query = HttpUtility.ParseQueryString(request.Url.Query);
-            NameValueCollection form = new NameValueCollection();
+            NameValueCollection form = HttpUtility.ParseQueryString("");
             if (request.HttpMethod == "POST")
             {
                 using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
@@ -203,6 +207,7 @@ namespace StandIn
             int status = 200;
             lock (this)
             {
+                requests.Add(request.HttpMethod + " " + request.Url.PathAndQuery + " " + form);
                 if (cookie == "")
                 {
                     reply = path == "/api/config" ? (object)new { ok = 1, data = new { login = false, st = "" } } : fail("请先登录");

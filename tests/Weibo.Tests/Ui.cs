@@ -56,7 +56,7 @@ namespace Weibo.Tests
 
         public static T Find<T>(Control parent, string name = null) where T : Control
         {
-            return parent.Controls.Find(name ?? "", true).OfType<T>().FirstOrDefault() ?? parent.Controls.OfType<T>().First();
+            return name != null ? (T)parent.Controls.Find(name, true)[0] : parent.Controls.OfType<T>().First();
         }
 
         public static string[] Texts(ListView list)
@@ -66,8 +66,8 @@ namespace Weibo.Tests
 
         public static void Focus(ListView list, int index)
         {
-            list.Items[index].Selected = true;
             list.Items[index].Focused = true;
+            list.Items[index].Selected = true;
         }
 
         /// <summary>
