@@ -14,7 +14,6 @@ namespace Weibo.Tests
             var form = new SendForm(MainForm.myUserInfo.st);
             form.Show();
             var submit = Ui.Find<Button>(form, "submitButton");
-            using (var dialogs = new Dialogs())
             {
                 submit.PerformClick();
                 Ui.Find<RichTextBox>(form).Text = "新微博 <测试>";
@@ -35,7 +34,6 @@ namespace Weibo.Tests
             var form = new SendForm("wrong");
             form.Show();
             Ui.Find<RichTextBox>(form).Text = "不会发出";
-            using (var dialogs = new Dialogs())
             {
                 Ui.Find<Button>(form, "submitButton").PerformClick();
                 Ui.WaitFor(() => dialogs.Seen.Count == 1);

@@ -18,6 +18,7 @@ namespace Weibo.Tests
     /// <summary>
     /// Drives the program's windows in-process: replies come through the WinForms
     /// synchronization context, so the tests pump messages until what they wait for is there.
+    /// xunit waits for every reply posted during a test, so a test waits for all it asked for.
     /// </summary>
     public static class Ui
     {
@@ -54,6 +55,16 @@ namespace Weibo.Tests
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { new KeyEventArgs(keys) });
         }
 
+        /// <summary>
+        /// Opens a control's context menu as the menu key does (WM_CONTEXTMENU).
+        /// </summary>
+        public static ContextMenuStrip Menu(Control control)
+        {
+            Message message = Message.Create(control.Handle, 0x7B, control.Handle, (IntPtr)(-1));
+            typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { message });
+            return control.ContextMenuStrip;
+        }
+
         public static T Find<T>(Control parent, string name = null) where T : Control
         {
             return name != null ? (T)parent.Controls.Find(name, true)[0] : parent.Controls.OfType<T>().First();
@@ -87,11 +98,13 @@ namespace Weibo.Tests
     public sealed class Dialogs : IDisposable
     {
         public readonly List<string> Seen = new List<string>();
+        public Action<Form> Answer;
         private readonly HashSet<Form> known = new HashSet<Form>();
         private readonly System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 50 };
 
         public Dialogs(Action<Form> answer = null)
         {
+            Answer = answer;
             timer.Tick += (s, e) =>
             {
                 foreach (Form form in Application.OpenForms.Cast<Form>().ToList())
@@ -101,7 +114,7 @@ namespace Weibo.Tests
                         continue;
                     }
                     Seen.Add(form.GetType().Name + "|" + form.Text + "|" + Message(form));
-                    (answer ?? (f => f.Close()))(form);
+                    (Answer ?? (f => f.Close()))(form);
                 }
             };
             timer.Start();
@@ -127,11 +140,16 @@ namespace Weibo.Tests
     {
         public const string Cookie = "SUB=test-cookie";
         protected readonly StandInServer server = new StandInServer();
+        /// <summary>
+        /// Every modal window of the test, so that none is left waiting.
+        /// </summary>
+        protected readonly Dialogs dialogs;
         protected readonly string baseUrl;
 
         protected ServerTest(bool signIn = true)
         {
             Ui.Setup();
+            dialogs = new Dialogs();
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
@@ -161,6 +179,7 @@ namespace Weibo.Tests
 
         public virtual void Dispose()
         {
+            dialogs.Dispose();
             server.Stop();
         }
     }
