@@ -111,7 +111,7 @@ namespace Weibo
                     // The first batch is passed 0 and later batches -1 for an empty list versus a
                     // filled one; the reply object goes in as tagObj, which the selection handler
                     // reads back from msListView.Tag.
-                    msListView.setRange(items.ToArray(), msListView.Items.Count > 0 ? -1 : 0, false, tag: json);
+                    msListView.setRange(items.ToArray(), msListView.Items.Count > 0 ? -1 : 0, false, tag: json, clear: false);
                 }
                 catch (Exception ex)
                 {
@@ -319,6 +319,7 @@ namespace Weibo
             this.msListView.TabIndex = 5;
             this.msListView.UseCompatibleStateImageBehavior = false;
             this.msListView.View = View.Details;
+            this.msListView.SelectedIndexChanged += new EventHandler(this.msListView_SelectedIndexChanged);
 
             this.columnHeader1.Text = "转发列表";
             this.columnHeader1.Width = 3000;

@@ -134,7 +134,7 @@ namespace StandIn
                     {
                         return;
                     }
-                    ThreadPool.QueueUserWorkItem(c => handle((HttpListenerContext)c), context);
+                    new Thread(() => handle(context)) { IsBackground = true }.Start();
                 }
             }) { IsBackground = true }.Start();
         }
