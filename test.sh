@@ -3,5 +3,5 @@
 set -e
 cd "$(dirname "$0")"
 dotnet build tests/Weibo.Tests/Weibo.Tests.csproj -nologo -v q -clp:ErrorsOnly
-packages="$(dotnet nuget locals global-packages -l | sed 's/^[^:]*: *//')"
-xvfb-run -a mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/Weibo.Tests/bin/Debug/net48/Weibo.Tests.dll "$@"
+cd tests/Weibo.Tests/bin/Debug/net48
+xvfb-run -a mono xunit.console.exe Weibo.Tests.dll -noshadow "$@"
