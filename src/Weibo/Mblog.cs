@@ -27,6 +27,15 @@ namespace Weibo
         public string reposts_count { get; set; }
         public string attitudes_count { get; set; }
         public PageInfo page_info { get; set; }
+
+        /// <summary>
+        /// A list item's text: the author's remark, the plain text and the counts.
+        /// </summary>
+        public override string ToString()
+        {
+            string remark = string.IsNullOrEmpty(user?.remark) ? "" : "(" + user.remark + ")";
+            return string.Format("{0}{1}， 评论：{2}， 转发：{3}， 点赞：{4}， 时间：{5}， 来自：{6}", remark, plaintext, comments_count, reposts_count, attitudes_count, created_at, source);
+        }
     }
 
     public class PageInfo : WeiboFeed.PageInfo
