@@ -13,4 +13,6 @@ server=$!
 trap 'kill $server' EXIT
 sleep 1
 cd "$out"
+# Mono's X input method support crashes on typed text where no input method runs (as under Xvfb).
+export MONO_WINFORMS_XIM_STYLE="${MONO_WINFORMS_XIM_STYLE:-disabled}"
 mono Weibo.exe

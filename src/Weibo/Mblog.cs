@@ -29,12 +29,14 @@ namespace Weibo
         public PageInfo page_info { get; set; }
 
         /// <summary>
-        /// A list item's text: the author's remark, the plain text and the counts.
+        /// A list item's text, as CardGroup shows a post: the author's remark, the text and the
+        /// counts, with the tags stripped.
         /// </summary>
         public override string ToString()
         {
             string remark = string.IsNullOrEmpty(user?.remark) ? "" : "(" + user.remark + ")";
-            return string.Format("{0}{1}， 评论：{2}， 转发：{3}， 点赞：{4}， 时间：{5}， 来自：{6}", remark, plaintext, comments_count, reposts_count, attitudes_count, created_at, source);
+            string content = string.Format("{0}{1}， 评论：{2}， 转发：{3}， 点赞：{4}， 时间：{5}， 来自：{6}", remark, text, comments_count, reposts_count, attitudes_count, created_at, source);
+            return Regex.Replace(content, "<[^>]+>", "");
         }
     }
 
