@@ -108,9 +108,9 @@ namespace Weibo
                         items.Add(lvi);
                     }
 
-                    // The first batch is passed 0 and later batches -1 for an empty list versus a
-                    // filled one; the reply object goes in as tagObj, which the selection handler
-                    // reads back from msListView.Tag.
+                    // Pages are appended: the first batch is passed 0 and later batches -1 for an
+                    // empty list versus a filled one; the reply object goes in as the tag, which
+                    // the selection handler reads back from msListView.Tag.
                     msListView.setRange(items.ToArray(), msListView.Items.Count > 0 ? -1 : 0, false, tag: json, clear: false);
                 }
                 catch (Exception ex)
