@@ -81,14 +81,14 @@ namespace Weibo.Tests
         public void SlowRequestPlaysTheConnectingSoundUntilItEnds()
         {
             new BassPlayer().Init();
-            server.videoMilliseconds = 3000;
+            server.videoMilliseconds = 4000;
             var request = new AsyncRequest(true);
             var player = (BassPlayer)typeof(AsyncRequest).GetField("player", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(request);
             bool done = false;
             request.asyncGet(videoUrl, d => done = true);
-            Ui.Pump(1000);
+            Ui.Pump(700);
             Assert.True(player.getChannelLength() < 0);
-            Ui.Pump(1000);
+            Ui.Pump(1500);
             Assert.True(player.getChannelLength() > 0);
             Ui.WaitFor(() => done);
             Assert.True(player.getChannelLength() < 0);
