@@ -158,8 +158,8 @@ namespace Weibo
             new Config().getConfig(config =>
             {
                 List<ListViewItem> items = new List<ListViewItem>();
-                items.Add(actionItem("首页", () => showHome("0", new ListMoreData())));
-                items.Add(actionItem("我的微博", () => showMy("0", new ListMoreData())));
+                items.Add(actionItem("首页", () => showTimeline("首页", (callBack, cursor) => new Cards().getHomeTimeline(callBack, cursor), "0", new ListMoreData())));
+                items.Add(actionItem("我的微博", () => showTimeline("我的微博", new Cards().getMyTimeline, "0", new ListMoreData())));
                 items.Add(actionItem("提到我的", () => showAtme(1, -1, new ListMoreData())));
                 items.Add(actionItem("写微博", () => new SendForm(myUserInfo.st).ShowDialog()));
                 foreach (Group group in config?.data?.groups ?? new Group[0])
@@ -174,29 +174,19 @@ namespace Weibo
             });
         }
 
-        private void showHome(string cursor, ListMoreData data)
+        /// <summary>
+        /// Home or my posts; getTimeline is Cards.getHomeTimeline or Cards.getMyTimeline.
+        /// </summary>
+        private void showTimeline(string name, Action<Action<Cards>, string> getTimeline, string cursor, ListMoreData data)
         {
-            new Cards().getHomeTimeline(cards =>
+            getTimeline(cards =>
             {
                 List<ListViewItem> items = postItems(cards.card_group);
                 if (hasMore(cards.next_cursor))
                 {
-                    items.Add(actionItem("下一页", () => showHome(cards.next_cursor, new ListMoreData())));
+                    items.Add(actionItem("下一页", () => showTimeline(name, getTimeline, cards.next_cursor, new ListMoreData())));
                 }
-                setList(items, "首页", data, d => showHome(cursor, d));
-            }, cursor);
-        }
-
-        private void showMy(string cursor, ListMoreData data)
-        {
-            new Cards().getMyTimeline(cards =>
-            {
-                List<ListViewItem> items = postItems(cards.card_group);
-                if (hasMore(cards.next_cursor))
-                {
-                    items.Add(actionItem("下一页", () => showMy(cards.next_cursor, new ListMoreData())));
-                }
-                setList(items, "我的微博", data, d => showMy(cursor, d));
+                setList(items, name, data, d => showTimeline(name, getTimeline, cursor, d));
             }, cursor);
         }
 

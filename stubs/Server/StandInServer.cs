@@ -373,39 +373,47 @@ namespace StandIn
         /// One page from a newest-first list: cursor "0" or empty starts at the newest, any other
         /// at that id; the next cursor is the first id left out, "0" when none is.
         /// </summary>
-        private static List<Post> page(IEnumerable<Post> list, string cursor, out string next)
+        private static List<T> page<T>(IEnumerable<T> list, string cursor, Func<T, long> id, out string next)
         {
-            List<Post> all = list.ToList();
+            List<T> all = list.ToList();
             long from;
-            int start = long.TryParse(cursor, out from) && from > 0 ? all.FindIndex(p => p.id == from) : 0;
+            int start = long.TryParse(cursor, out from) && from > 0 ? all.FindIndex(item => id(item) == from) : 0;
             start = Math.Max(start, 0);
-            List<Post> result = all.Skip(start).Take(PageSize).ToList();
-            next = start + PageSize < all.Count ? all[start + PageSize].id.ToString() : "0";
+            List<T> result = all.Skip(start).Take(PageSize).ToList();
+            next = start + PageSize < all.Count ? id(all[start + PageSize]).ToString() : "0";
             return result;
+        }
+
+        /// <summary>
+        /// How many pages a list of count items fills, at least one.
+        /// </summary>
+        private static int pages(int count)
+        {
+            return Math.Max(1, (count + PageSize - 1) / PageSize);
         }
 
         private object feed(IEnumerable<Post> list, string maxId, string host)
         {
             string next;
-            List<Post> result = page(list, maxId, out next);
+            List<Post> result = page(list, maxId, p => p.id, out next);
             return new { ok = 1, data = new { statuses = result.Select(p => postJson(p, host)), max_id = next, max_id_str = next, total_number = list.Count() } };
         }
 
         private object cards(IEnumerable<Post> list, string cursor, string host, bool withMblog)
         {
             string next;
-            List<Post> result = page(list, cursor, out next);
+            List<Post> result = page(list, cursor, p => p.id, out next);
             return new[] { new { mod_type = "mod/pagelist", previous_cursor = "", next_cursor = next == "0" ? "" : next, card_group = result.Select(p => cardJson(p, host, withMblog)) } };
         }
 
         private object atme(NameValueCollection query, string host)
         {
             List<Post> mentions = posts.Where(p => p.text.Contains("@" + me.screen_name)).OrderByDescending(p => p.id).ToList();
-            int maxPage = Math.Max(1, (mentions.Count + PageSize - 1) / PageSize);
+            int maxPage = pages(mentions.Count);
             if (query["page"] == null)
             {
                 string next;
-                List<Post> result = page(mentions, query["next_cursor"], out next);
+                List<Post> result = page(mentions, query["next_cursor"], p => p.id, out next);
                 int current = mentions.IndexOf(result.FirstOrDefault()) / PageSize + 1;
                 return new[] { new { mod_type = "mod/pagelist", page = current, maxPage = maxPage, next_cursor = next == "0" ? "" : next, card_group = result.Select(p => cardJson(p, host, true)) } };
             }
@@ -436,11 +444,9 @@ namespace StandIn
             {
                 return fail("微博不存在");
             }
-            List<Comment> all = post.comments.OrderByDescending(c => c.id).ToList();
-            long from;
-            int start = long.TryParse(maxId, out from) && from > 0 ? Math.Max(0, all.FindIndex(c => c.id == from)) : 0;
-            long next = start + PageSize < all.Count ? all[start + PageSize].id : 0;
-            return new { ok = 1, data = new { data = all.Skip(start).Take(PageSize).Select(c => commentJson(c, c)), total_number = all.Count, max_id = next, max_id_type = 0 } };
+            string next;
+            List<Comment> result = page(post.comments.OrderByDescending(c => c.id), maxId, c => c.id, out next);
+            return new { ok = 1, data = new { data = result.Select(c => commentJson(c, c)), total_number = post.comments.Count, max_id = next, max_id_type = 0 } };
         }
 
         private object createComment(Post post, string content, bool alsoRepost)
@@ -505,7 +511,7 @@ namespace StandIn
             }
             List<Post> reposts = posts.Where(p => p.repostOf == post).OrderByDescending(p => p.id).ToList();
             int number = Math.Max(1, toInt(pageText));
-            int max = Math.Max(1, (reposts.Count + PageSize - 1) / PageSize);
+            int max = pages(reposts.Count);
             return new { ok = 1, data = new { data = reposts.Skip((number - 1) * PageSize).Take(PageSize).Select(p => postJson(p, host)), total_number = reposts.Count, hot_total_number = 0, max = max } };
         }
 
