@@ -4,6 +4,8 @@
 set -e
 cd "$(dirname "$0")"
 port="${1:-8080}"
+# Without a sound device (no /dev/snd), ALSA plays to its null device (stubs/alsa-null.conf).
+[ -e /dev/snd ] || export ALSA_CONFIG_PATH="$PWD/stubs/alsa-null.conf"
 dotnet build src/Weibo.csproj -nologo -v q -clp:ErrorsOnly
 dotnet build stubs/Server/Server.csproj -nologo -v q -clp:ErrorsOnly
 out=src/bin/Debug/net48

@@ -24,9 +24,6 @@ namespace Weibo.Tests
     {
         public static void Setup()
         {
-            // Without a sound device each beep holds a pool thread for a while, and Mono's
-            // requests run on the pool too.
-            ThreadPool.SetMinThreads(32, 32);
             if (!(SynchronizationContext.Current is WindowsFormsSynchronizationContext))
             {
                 SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
