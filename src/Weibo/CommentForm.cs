@@ -105,7 +105,7 @@ namespace Weibo
         private void commentListView_SelectedIndexChanged(object sender, EventArgs e)
         {
             //如果是最后一项的话，那么获取下一页
-            if (commentListView.FocusedItem == null || commentListView.FocusedItem.Index < commentListView.Items.Count-1) return;
+            if (commentListView.SelectedItems.Count == 0 || commentListView.SelectedItems[0].Index < commentListView.Items.Count-1) return;
             UserComment comment = commentListView.Tag as UserComment;
             if (comment.nextUrl != null)
             {

@@ -122,13 +122,13 @@ namespace Weibo
         }
 
         /// <summary>
-        /// 列表焦点改变事件。
+        /// 列表选中项改变事件。
         /// </summary>
         private void msListView_SelectedIndexChanged(object sender, EventArgs e)
         {
-            // More is loaded only when focus reaches the last row, so moving within earlier rows
-            // never sends a request.
-            if ((msListView.FocusedItem == null) || (msListView.FocusedItem.Index < msListView.Items.Count - 1))
+            // More is loaded only when the selection reaches the last row, so moving within earlier
+            // rows never sends a request.
+            if ((msListView.SelectedItems.Count == 0) || (msListView.SelectedItems[0].Index < msListView.Items.Count - 1))
             {
                 return;
             }
@@ -142,7 +142,7 @@ namespace Weibo
             else
             {
                 string lastTip = "已经没有了...";
-                // The end marker is added at most once, however often the last row is refocused.
+                // The end marker is added at most once, however often the last row is reselected.
                 if (msListView.Items[msListView.Items.Count - 1].Text != lastTip)
                     msListView.Items.Add(lastTip);
             }

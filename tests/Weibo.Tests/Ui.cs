@@ -75,10 +75,15 @@ namespace Weibo.Tests
             return list.Items.Cast<ListViewItem>().Select(i => i.Text).ToArray();
         }
 
+        /// <summary>
+        /// Moves to a row as a key press does in Mono's list: the old row is deselected and the
+        /// new one selected while focus is still on the old row, then focus follows.
+        /// </summary>
         public static void Focus(ListView list, int index)
         {
-            list.Items[index].Focused = true;
+            list.SelectedItems.Clear();
             list.Items[index].Selected = true;
+            list.Items[index].Focused = true;
         }
 
         /// <summary>
