@@ -32,14 +32,7 @@ namespace Weibo.Tests
             Assert.StartsWith("小明： 明天也不错， 发表时间： ", Ui.Texts(list)[0]);
             Ui.Focus(list, 1);
             Assert.Equal(3, list.Items.Count);
-            int asked = server.requests.Count;
-            // Down to the last row asks for the next page once; back up from it asks for nothing.
-            Ui.Focus(list, 2);
-            Ui.Focus(list, 1);
-            Ui.WaitFor(() => list.Items.Count >= 4);
-            Ui.Pump(300);
-            Assert.Equal(asked + 1, server.requests.Count);
-            Assert.Equal(4, list.Items.Count);
+            NextPageOnce(list, 4);
             Assert.StartsWith("小白:回复@小红:谢谢//小明:回复@小红:哈哈//小红： 写得好", Ui.Texts(list)[3]);
             Ui.Focus(list, 3);
             Ui.Focus(list, 3);

@@ -18,14 +18,7 @@ namespace Weibo.Tests
             Ui.WaitFor(() => list.Items.Count == 3);
             Assert.StartsWith("小明： 再转， 发表时间： ", Ui.Texts(list)[0]);
             Ui.Focus(list, 1);
-            int asked = server.requests.Count;
-            // Down to the last row asks for the next page once; back up from it asks for nothing.
-            Ui.Focus(list, 2);
-            Ui.Focus(list, 1);
-            Ui.WaitFor(() => list.Items.Count >= 4);
-            Ui.Pump(300);
-            Assert.Equal(asked + 1, server.requests.Count);
-            Assert.Equal(4, list.Items.Count);
+            NextPageOnce(list, 4);
             Ui.Focus(list, 3);
             Ui.Focus(list, 3);
             Assert.Equal(new[] { "已经没有了..." }, Ui.Texts(list).Skip(4));

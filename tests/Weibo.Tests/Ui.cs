@@ -182,6 +182,22 @@ namespace Weibo.Tests
             return new Mblog { id = post.id.ToString(), mid = post.id.ToString() };
         }
 
+        /// <summary>
+        /// From the row before the last: down to the last row asks for the next page once, and
+        /// back up from it asks for nothing, so the list ends with the given rows.
+        /// </summary>
+        protected void NextPageOnce(ListView list, int rows)
+        {
+            int asked = server.requests.Count;
+            int last = list.Items.Count - 1;
+            Ui.Focus(list, last);
+            Ui.Focus(list, last - 1);
+            Ui.WaitFor(() => list.Items.Count >= rows);
+            Ui.Pump(300);
+            Assert.Equal(asked + 1, server.requests.Count);
+            Assert.Equal(rows, list.Items.Count);
+        }
+
         public virtual void Dispose()
         {
             dialogs.Dispose();
