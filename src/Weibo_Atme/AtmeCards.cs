@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using Newtonsoft.Json;
 
 namespace Weibo_Atme
@@ -51,8 +52,7 @@ namespace Weibo_Atme
     public class User
     {
         /// <summary>
-        /// object accepts a number or a string, whereas User2.id is an int and fails on values
-        /// beyond Int32.
+        /// object accepts a number or a string, whereas User2.id is a long and takes only a number.
         /// </summary>
         public object id { get; set; }
         public string screen_name { get; set; }
@@ -137,7 +137,7 @@ namespace Weibo_Atme
 
     public class User2
     {
-        public int id { get; set; }
+        public long id { get; set; }
         public string screen_name { get; set; }
         public string profile_image_url { get; set; }
         public string profile_url { get; set; }
@@ -203,8 +203,8 @@ namespace Weibo_Atme
         public string type_icon { get; set; }
         public string page_url { get; set; }
         public string object_id { get; set; }
-        public int author_id { get; set; }
-        public int authorid { get; set; }
+        public long author_id { get; set; }
+        public long authorid { get; set; }
         public string content1 { get; set; }
         public string content2 { get; set; }
         public string content3 { get; set; }
@@ -393,10 +393,10 @@ namespace Weibo_Atme
                     // fails here and lands in the catch block. Only element 0 is used after this.
                     var raws = JsonConvert.DeserializeObject<AtmeCards[]>(cbData.content);
                     System.Windows.Forms.MessageBox.Show("OK");
-                    // This line reads index 0 of raws, then card_group[0] and its mblog. An empty
-                    // array or group throws, and so does an entry that has no mblog. Each of these
-                    // failures goes to the catch, so callBack is never called.
-                    System.Windows.Forms.MessageBox.Show(raws[0].card_group[0].mblog.idstr);
+                    // This line reads index 0 of raws, then the first card of its group and that
+                    // card's mblog. An empty array throws and goes to the catch; an empty or missing
+                    // group, or a card with no mblog, shows an empty box and the page goes on.
+                    System.Windows.Forms.MessageBox.Show(raws[0].card_group?.FirstOrDefault()?.mblog?.idstr);
                     System.Windows.Forms.MessageBox.Show("OK");
 
                     var raw = raws[0];

@@ -45,6 +45,7 @@ namespace Weibo.Tests
         public void MentionsByCursorReachTheCallback()
         {
             long newest = server.posts.Where(p => p.text.Contains("@小白")).Max(p => p.id);
+            server.users.Single(u => u.screen_name == "老王").id = 5123456789;
             AtmeCards page = null;
             new AtmeCards().getAtmeTimeline(p => page = p);
             Ui.WaitFor(() => page != null);
@@ -52,12 +53,19 @@ namespace Weibo.Tests
             Assert.Equal("atme", page.cate);
             Assert.Equal(newest, page.card_group[0].mblog.id);
             Assert.Equal(2, page.maxPage);
+            Assert.Equal(5123456789, page.card_group[2].mblog.user.id);
 
             AtmeCards next = null;
             new AtmeCards().getAtmeTimeline(p => next = p, page.next_cursor);
             Ui.WaitFor(() => next != null);
             Assert.Equal(2, next.page);
             Assert.Equal(2, next.card_group.Length);
+
+            server.posts.RemoveAll(p => p.text.Contains("@小白"));
+            AtmeCards none = null;
+            new AtmeCards().getAtmeTimeline(p => none = p);
+            Ui.WaitFor(() => none != null);
+            Assert.Empty(none.card_group);
         }
 
         [Fact]
