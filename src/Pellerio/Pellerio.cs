@@ -981,7 +981,11 @@ namespace Pellerio
             int read = GetPrivateProfileSectionNames(bufPtr, 32767, path);
             // 0 means no sections were found or the file is missing, and an empty array is
             // returned.
-            if (read == 0) return arr;
+            if (read == 0)
+            {
+                Marshal.FreeCoTaskMem(bufPtr);
+                return arr;
+            }
             var buf = Marshal.PtrToStringAnsi(bufPtr, read).ToString();
             Marshal.FreeCoTaskMem(bufPtr);
             // Names come back separated by nulls with an extra null at the end. That final null is
@@ -1021,9 +1025,10 @@ namespace Pellerio
             {
                 var index = arr1[i].IndexOf('=');
                 // Only the first "=" splits an entry. For example, "a=b=c" gives key "a" and value
-                // "b=c".
+                // "b=c". A line without "=" is a key with an empty value.
+                if (index < 0) index = arr1[i].Length;
                 arrue[i, 0] = arr1[i].Substring(0, index);
-                arrue[i, 1] = arr1[i].Substring(index + 1);
+                arrue[i, 1] = arr1[i].Substring(Math.Min(index + 1, arr1[i].Length));
             }
 
             return arrue;

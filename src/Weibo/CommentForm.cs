@@ -161,7 +161,8 @@ namespace Weibo
 
         private void 删除评论DToolStripMenuItem_Click(object sender, EventArgs e)
         {
-            UserComment.Datum datum = commentListView.FocusedItem?.Tag as UserComment.Datum;
+            ListViewItem item = commentListView.FocusedItem;
+            UserComment.Datum datum = item?.Tag as UserComment.Datum;
             if (datum == null) return;
             // Nothing is sent unless the user confirms.
             if (MessageBox.Show("确定删除该评论吗？", "删除评论", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes) return;
@@ -173,7 +174,7 @@ namespace Weibo
                 try {
                     JObject jRoot = JObject.Parse(cbData.content);
                     if (jRoot["ok"].ToString() == "1") {
-                        this.commentListView.Items.Remove(this.commentListView.FocusedItem);
+                        this.commentListView.Items.Remove(item);
                         MessageBox.Show((jRoot["msg"] != null ? jRoot["msg"].ToString() : "删除评论成功！"), "OK", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     }
                     else

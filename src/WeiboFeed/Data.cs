@@ -61,10 +61,9 @@ namespace WeiboFeed
         {
             get
             {
-                // This writes the converted form back into text, so later reads of text return the
-                // converted form rather than the feed's original markup.
-                text = new HtmlToText().Convert(text);
-                return Regex.Replace(text, "<[^>]+>", "", RegexOptions.Singleline);
+                // The converted form is not written back, so text keeps the feed's original markup.
+                string converted = new HtmlToText().Convert(text);
+                return Regex.Replace(converted, "<[^>]+>", "", RegexOptions.Singleline);
             }
         }
 

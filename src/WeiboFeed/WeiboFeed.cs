@@ -354,7 +354,7 @@ namespace WeiboFeed
 				{
 					imageList.Images.Add(Image.FromFile(iconfile));
 					var item = new ListViewItem();
-					item.ImageIndex = i;
+					item.ImageIndex = imageList.Images.Count - 1;
 					// Text carries the 1-based number for display. Tag keeps the bare name that
 					// setEmojiText inserts.
 					item.Text = $"{i + 1}.{emojiList[i, 0]}";
@@ -374,7 +374,7 @@ namespace WeiboFeed
 				return false;
 			}
 			MSSound.start();
-			var emoji = lv.FocusedItem.Tag.ToString();
+			var emoji = lv.SelectedItems[0].Tag.ToString();
 			textBox.Text = textBox.Text.Insert(textBox.SelectionStart, $"[{emoji}]");
 
 			return true;
