@@ -65,7 +65,7 @@ namespace Pellerio
         public static extern IntPtr FindWindow(string lpClassName, string lpWindowName);//引入windows系统API 用以查找窗口句柄
         [DllImport("USER32.DLL")]
         public static extern bool ShowWindow(IntPtr hWnd, uint nCmdShow);
-        public const int WS_SHOWNORMAL = 1;
+        public const int SW_SHOWNORMAL = 1;
 
         //获取窗口线程
         [DllImport("user32.dll")]
@@ -156,13 +156,12 @@ namespace Pellerio
             // SetForegroundWindow is allowed to switch focus. The same pair is detached at the
             // end, so every exit from this method must reach the final AttachThreadInput call.
             IntPtr hWndForeground = GetForegroundWindow();
-            int fThready = GetCurrentThreadId();
+            int currentThread = GetCurrentThreadId();
             // The return value is the thread id that owns the foreground window, not the process
             // id. It is this thread id that gets attached to the current thread.
-            int nRet = GetWindowThreadProcessId(hWndForeground, out int ForegroundID);
-            int current = nRet;
+            int foregroundThread = GetWindowThreadProcessId(hWndForeground, out int foregroundProcess);
 
-            AttachThreadInput(fThready, current, true);
+            AttachThreadInput(currentThread, foregroundThread, true);
 
             //如果窗口不可见
             if ((GetWindowLongW(hwnd, -16) & 0x10000000) == 0)
@@ -173,7 +172,7 @@ namespace Pellerio
             //如果是最小化则还原窗口
             if ((GetWindowLongW(hwnd, -16) & 0x20000000) != 0)
             {
-                ShowWindow(hwnd, 0x1);
+                ShowWindow(hwnd, SW_SHOWNORMAL);
             }
             else
             {
@@ -192,7 +191,7 @@ namespace Pellerio
             }
             // This runs while the input is still attached, which is why the detach comes after it.
             SetForegroundWindow(hwnd);
-            AttachThreadInput(fThready, current, false);
+            AttachThreadInput(currentThread, foregroundThread, false);
         }
         /// <summary>
         /// 回调函数显示所有窗口的标题信息
@@ -986,7 +985,7 @@ namespace Pellerio
                 Marshal.FreeCoTaskMem(bufPtr);
                 return arr;
             }
-            var buf = Marshal.PtrToStringAnsi(bufPtr, read).ToString();
+            var buf = Marshal.PtrToStringAnsi(bufPtr, read);
             Marshal.FreeCoTaskMem(bufPtr);
             // Names come back separated by nulls with an extra null at the end. That final null is
             // dropped before splitting, so no empty name is added.
@@ -1003,7 +1002,7 @@ namespace Pellerio
         {
             uint MAX_BUFFER = 32767;
 
-            string[] arr1 = new string[0];
+            string[] entries = new string[0];
            
             // MAX_BUFFER counts characters, so the allocation in bytes is multiplied by the
             // character size.
@@ -1016,22 +1015,22 @@ namespace Pellerio
             {
                 // Entries are null-separated "key=value" strings. Empty entries from the trailing
                 // nulls are removed.
-                arr1 = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned).ToString().Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
+                entries = Marshal.PtrToStringAuto(pReturnedString, (int)bytesReturned).Split(new char[1], StringSplitOptions.RemoveEmptyEntries);
             }
             // 释放非托管内存
             Marshal.FreeCoTaskMem(pReturnedString);
-            string[,] arrue = new string[arr1.Length, 2];
-            for (int i = 0; i < arr1.Length; i++)
+            string[,] pairs = new string[entries.Length, 2];
+            for (int i = 0; i < entries.Length; i++)
             {
-                var index = arr1[i].IndexOf('=');
+                var index = entries[i].IndexOf('=');
                 // Only the first "=" splits an entry. For example, "a=b=c" gives key "a" and value
                 // "b=c". A line without "=" is a key with an empty value.
-                if (index < 0) index = arr1[i].Length;
-                arrue[i, 0] = arr1[i].Substring(0, index);
-                arrue[i, 1] = arr1[i].Substring(Math.Min(index + 1, arr1[i].Length));
+                if (index < 0) index = entries[i].Length;
+                pairs[i, 0] = entries[i].Substring(0, index);
+                pairs[i, 1] = entries[i].Substring(Math.Min(index + 1, entries[i].Length));
             }
 
-            return arrue;
+            return pairs;
         }
     }
 }
