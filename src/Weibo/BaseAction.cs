@@ -33,12 +33,12 @@ namespace Weibo
 		{
 
 
-			var sev = sender as ListView;
-			if (sev == null)
+			var listView = sender as ListView;
+			if (listView == null)
 			{
 				return;
 			}
-			dynamic item = sev.FocusedItem?.Tag;
+			dynamic item = listView.FocusedItem?.Tag;
 			if (item == null)
 			{
 				return;
@@ -60,15 +60,15 @@ namespace Weibo
 
 		public static void listView_DoubleClick(object sender, EventArgs e)
 		{
-			var sev = sender as ListView;
-			if (sev == null)
+			var listView = sender as ListView;
+			if (listView == null)
 			{
 				return;
 			}
 
 			// Sends WM_KEYDOWN with VK_RETURN to the list, so a double-click takes the same path
 			// as Enter in listView_KeyDown.
-			Win32API.SendMessage(sev.Handle, 0x0100, 0x0D, 0);
+			Win32API.SendMessage(listView.Handle, 0x0100, 0x0D, 0);
 		}
 
 		/// <summary>
@@ -79,20 +79,20 @@ namespace Weibo
 		public static void contextMenuStrip_Opening(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			e.Cancel = true;
-			var sev = sender as ContextMenuStrip;
-			if (sev == null)
+			var menu = sender as ContextMenuStrip;
+			if (menu == null)
 			{
 				return;
 			}
-			dynamic item = (sev.SourceControl as ListView)?.FocusedItem?.Tag;
+			dynamic item = (menu.SourceControl as ListView)?.FocusedItem?.Tag;
 			if (item == null)
 			{
 				return;
 			}
 
 
-			sev.Visible = true;
-			setAllMenuVisible(sev, false);
+			menu.Visible = true;
+			setAllMenuVisible(menu, false);
 
 			if (item is BaseAction)
 			{

@@ -91,8 +91,8 @@ namespace Weibo
                     // list; the page object carries nextUrl for the paging handler.
                     this.commentListView.setRange(lvitems.ToArray(), (commentListView.Items.Count > 0 ? -1 : 0), false, false, null, "", comment, false);
                 }
-                catch (Exception X) {
-                    MessageBox.Show(X.Message);
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message);
                 }
             }, true, "", null, null, "utf-8", null);
         }
@@ -153,8 +153,8 @@ namespace Weibo
                     else
                         MessageBox.Show((jRoot["msg"] != null ? jRoot["msg"].ToString() : "回复评论失败！"), "抱歉", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                catch (Exception X) {
-                    MessageBox.Show(X.Message, "未知错误");
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message, "未知错误");
                 }
             }, true, postData, null, null, "utf-8", null);
         }
@@ -180,8 +180,8 @@ namespace Weibo
                     else
                         MessageBox.Show((jRoot["msg"] != null ? jRoot["msg"].ToString() : "删除评论失败！"), "抱歉", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                catch (Exception X) {
-                    MessageBox.Show(X.Message, "未知错误");
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message, "未知错误");
                 }
             }, true, postData, null, null, "utf-8", null);
 
@@ -232,8 +232,8 @@ namespace Weibo
                     else
                         MessageBox.Show((jRoot["msg"] != null ? jRoot["msg"].ToString() : "发表评论失败！"), "抱歉", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
                 }
-                catch (Exception X) {
-                    MessageBox.Show(X.Message, "未知错误");
+                catch (Exception ex) {
+                    MessageBox.Show(ex.Message, "未知错误");
                 }
             }, true, postData, null, null, "utf-8", null);
         }
