@@ -340,16 +340,14 @@ namespace WeiboFeed
 		/// </summary>
 		public static void setEmojiList(ListView lv)
 		{
-			string[,] emojiList = defaultEmoji;
-
 			var imageList = new ImageList();
 			lv.SmallImageList = imageList;
 			lv.Columns.Add("表情", 100);
 			lv.Columns.Add("描述", 100);
-			for (int i = 0; i < emojiList.Length / 2; i++)
+			for (int i = 0; i < defaultEmoji.Length / 2; i++)
 			{
 				// Relative path, resolved against the process's current directory.
-				string iconfile = Path.Combine("weibo", "emoji", "default", emojiList[i, 1]);
+				string iconfile = Path.Combine("weibo", "emoji", "default", defaultEmoji[i, 1]);
 				if (File.Exists(iconfile))
 				{
 					imageList.Images.Add(Image.FromFile(iconfile));
@@ -357,8 +355,8 @@ namespace WeiboFeed
 					item.ImageIndex = imageList.Images.Count - 1;
 					// Text carries the 1-based number for display. Tag keeps the bare name that
 					// setEmojiText inserts.
-					item.Text = $"{i + 1}.{emojiList[i, 0]}";
-					item.Tag = emojiList[i, 0];
+					item.Text = $"{i + 1}.{defaultEmoji[i, 0]}";
+					item.Tag = defaultEmoji[i, 0];
 					lv.Items.Add(item);
 				}
 			}
